@@ -156,7 +156,7 @@ public class PlaneCollisionController : MonoBehaviour {
 				} 
 			}
 		}
-		pC.CallCmdSpawnObjects (name, transform.position, transform.rotation, true, pC.gameObject, cut);
+		pC.CmdSpawnObjects (name, transform.position, transform.rotation, true, pC.gameObject, cut);
 	}
 
 	void DestroyedNotBody()
@@ -175,7 +175,7 @@ public class PlaneCollisionController : MonoBehaviour {
 		} else if (transform.name == "Rudder") {
 			pC.rudderGone = true;
 		}
-		pC.CallCmdSpawnObjects (name, transform.position, transform.rotation, false, pC.gameObject, cut);
+		pC.CmdSpawnObjects (name, transform.position, transform.rotation, false, pC.gameObject, cut);
 	}
 
 	public void PlaneRespawned()

@@ -134,6 +134,42 @@ public partial class ServerController : NetworkBehaviour
         }
     }
 
+    //applies an added entry of the synced player stats to the plane it belongs to
+    void OnListChanged(SyncListPlayerStatList.Operation op, int index)
+    {
+        if (op != SyncListPlayerStatList.Operation.OP_ADD)
+        {
+            return;
+        }
+        PlayerStatList stats = _syncPlayerStats[index];
+        GameObject player = ClientScene.FindLocalObject(stats.playerID);
+        if (player == null)
+        {
+            return;
+        }
+        PlaneController pC = player.GetComponent<PlaneController>();
+        pC.scoreLocal = stats.score;
+        pC.isAlive = stats.isAlive;
+
+        //the local plane's parts hold their own state
+        if (!pC.isLocalPlayer)
+        {
+            ApplyPart(pC.eL, stats.eA, stats.eC);
+            ApplyPart(pC.body, stats.bA, stats.bC);
+            ApplyPart(pC.propellorTR, stats.pA, stats.pC);
+            ApplyPart(pC.wing, stats.wA, stats.wC);
+            ApplyPart(pC.rudder, stats.rA, stats.rC);
+        }
+    }
+
+    void ApplyPart(Component part, bool attached, float cut)
+    {
+        PlaneCollisionController partController = part.GetComponent<PlaneCollisionController>();
+        partController.isAttached = attached;
+        partController.cut = cut;
+        part.GetComponent<Renderer>().material.SetFloat("_Cutoff", cut);
+    }
+
     public class SyncListPlayerStatList : SyncListStruct<PlayerStatList>
     {
         public override void SerializeItem(NetworkWriter writer, PlayerStatList item)
