@@ -38,9 +38,28 @@ public static class Program
         for (int i = 0; i < Mathf.RoundToInt(seconds / Time.fixedDeltaTime); i++) PlayerLoop.Frame();
     }
 
-    static KeyCode Key(char c) => char.IsDigit(c) ? KeyCode.Alpha0 + (c - '0') : c == '.' ? KeyCode.Period : Enum.Parse<KeyCode>(char.ToUpperInvariant(c).ToString());
+    // The key a character is typed with; none where the keyboard stand-in has no such key.
+    static KeyCode[] Keys(char c) => char.IsDigit(c) ? new[] { KeyCode.Alpha0 + (c - '0') } : c == '.' ? new[] { KeyCode.Period }
+        : Enum.TryParse(char.ToUpperInvariant(c).ToString(), out KeyCode key) ? new[] { key } : new KeyCode[0];
 
-    static T Element<T>(string name) => GameObject.Find(name) is GameObject g && g.GetComponent<T>() is T element ? element : throw new ArgumentException("no " + name + " on the screen");
+    // Shown on the screen: active, and not on the canvas of a camera that is off.
+    static bool Shown(GameObject g) => !(g.GetComponentInParent<Canvas>() is Canvas canvas && canvas.worldCamera != null && !canvas.worldCamera.enabled);
+
+    static T Element<T>(string name) => PlayerLoop.ActiveObjects().Where(g => g.name == name && Shown(g)).Select(g => g.GetComponent<T>()).FirstOrDefault(e => e != null)
+        ?? throw new ArgumentException("no " + name + " on the screen");
+
+    // A script's exception in a handler is logged, as Unity does, and the program goes on.
+    static void Call(Action handler)
+    {
+        try
+        {
+            handler();
+        }
+        catch (Exception e)
+        {
+            Console.Error.WriteLine(e);
+        }
+    }
 
     // What each button's onClick calls in the scene.
     static readonly Dictionary<string, Action<NetworkRoomController, GameObject>> clicks = new Dictionary<string, Action<NetworkRoomController, GameObject>>
@@ -68,7 +87,7 @@ public static class Program
                 return;
             case "click":
                 Button button = Element<Button>(rest);
-                if (button.interactable && clicks.TryGetValue(rest, out var click)) click(room, button.gameObject);
+                if (button.interactable && clicks.TryGetValue(rest, out var click)) Call(() => click(room, button.gameObject));
                 break;
             case "type":
                 string[] field = rest.Split(' ', 2);
@@ -79,7 +98,7 @@ public static class Program
                 {
                     input.text += c;
                     if (input == room.usernameInput) room.UsernameChanged();
-                    PlayerLoop.Frame(Key(c));
+                    PlayerLoop.Frame(Keys(c));
                 }
                 room.StopTyping();
                 break;
@@ -88,8 +107,7 @@ public static class Program
                 Slider slider = Element<Slider>(rest.Substring(0, split));
                 slider.value = float.Parse(rest.Substring(split + 1), CultureInfo.InvariantCulture);
                 PlaneController plane = slider.GetComponentInParent<PlaneController>();
-                if (slider == plane.sensSlider) plane.SensitivityChanged();
-                else plane.LinearityChanged();
+                Call(slider == plane.sensSlider ? plane.SensitivityChanged : plane.LinearityChanged);
                 break;
             default:
                 KeyCode[] keys = words[0].Split('+').Select(Enum.Parse<KeyCode>).ToArray();
@@ -106,10 +124,8 @@ public static class Program
     public static string Screen()
     {
         List<string> lines = new List<string> { string.Format(CultureInfo.InvariantCulture, "-- {0:F2} s", Time.time) };
-        foreach (GameObject g in PlayerLoop.ActiveObjects())
+        foreach (GameObject g in PlayerLoop.ActiveObjects().Where(Shown))
         {
-            Canvas canvas = g.GetComponentInParent<Canvas>();
-            if (canvas != null && canvas.worldCamera != null && !canvas.worldCamera.enabled) continue;
             if (g.GetComponent<Text>() is Text text) lines.Add(g.name + ": \"" + text.text + "\" " + Color(text.color) + (g.transform.parent.name == "Panel" ? " at " + Place(g.transform.localPosition) : ""));
             if (g.GetComponent<TMP_InputField>() is TMP_InputField input) lines.Add(g.name + ": [" + input.text + "]");
             if (g.GetComponent<Slider>() is Slider slider) lines.Add(g.name + ": " + slider.value.ToString(CultureInfo.InvariantCulture));

@@ -23,9 +23,6 @@ namespace UnityEngine.Networking
         public NetworkInstanceId(uint value) => Value = value;
         public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) => a.Value == b.Value;
         public static bool operator !=(NetworkInstanceId a, NetworkInstanceId b) => a.Value != b.Value;
-        public override bool Equals(object obj) => obj is NetworkInstanceId other && other.Value == Value;
-        public override int GetHashCode() => (int)Value;
-        public override string ToString() => Value.ToString();
     }
 
     public class NetworkIdentity : MonoBehaviour
@@ -105,8 +102,9 @@ namespace UnityEngine.Networking
         public bool StartServer()
         {
             singleton = this;
-            listener = TcpListener.Create(networkPort);
-            listener.Start();
+            TcpListener starting = TcpListener.Create(networkPort);
+            starting.Start();
+            listener = starting;
             NetworkServer.active = true;
             foreach (GameObject sceneObject in PlayerLoop.roots.Where(g => !g.activeSelf && g.GetComponent<NetworkIdentity>() != null).ToArray())
             {
