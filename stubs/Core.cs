@@ -76,7 +76,6 @@ namespace UnityEngine
         internal List<Component> components = new List<Component>();
         internal bool destroyed;
         internal override bool dead => destroyed;
-        public override string name { get; set; }
         public string tag = "Untagged";
         public int layer;
         public bool activeSelf { get; internal set; } = true;
@@ -194,7 +193,6 @@ namespace UnityEngine
     {
         internal static int frameCount;
         public static float time => frameCount * 0.02f;
-        public static float deltaTime => 0.02f;
         public static float fixedDeltaTime => 0.02f;
     }
 

@@ -90,7 +90,7 @@ namespace UnityEngine.Networking
 
     public class NetworkManager : MonoBehaviour
     {
-        public static NetworkManager singleton { get; private set; }
+        internal static NetworkManager singleton;
         public int networkPort = 7777;
         public string networkAddress = "localhost";
         public GameObject playerPrefab;
@@ -231,7 +231,7 @@ namespace UnityEngine.Networking
     // Each added item is written and read back, as a client would receive it; Callback follows each change.
     public abstract class SyncListStruct<T> : IEnumerable<T> where T : struct
     {
-        public enum Operation { OP_ADD, OP_CLEAR, OP_INSERT, OP_REMOVE, OP_REMOVEAT, OP_SET, OP_DIRTY }
+        public enum Operation { OP_ADD, OP_REMOVEAT }
         public delegate void SyncListChanged(Operation op, int itemIndex);
         public SyncListChanged Callback;
         List<T> items = new List<T>();
@@ -239,7 +239,6 @@ namespace UnityEngine.Networking
         public abstract void SerializeItem(NetworkWriter writer, T item);
         public abstract T DeserializeItem(NetworkReader reader);
 
-        public int Count => items.Count;
         public T this[int index] => items[index];
         public int IndexOf(T item) => items.IndexOf(item);
 
