@@ -44,7 +44,7 @@ public static class SceneBuilder
     static GameObject NetPart(GameObject prefabs, string name)
     {
         GameObject part = Body(prefabs, name, 10, 0.3f, 1);
-        part.AddComponent<MeshFilter>().mesh = new Mesh { name = name };
+        part.AddComponent<MeshFilter>().mesh = Mesh(name);
         part.AddComponent<Renderer>().material = new Material();
         part.AddComponent<NetworkPartController>().waitForCollisions = 2;
         return part;

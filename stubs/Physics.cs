@@ -53,8 +53,10 @@ namespace UnityEngine
         // Each tile is flat ground at its own height over 1000 x 1000 from its position.
         public float SampleHeight(Vector3 position) => transform.position.y;
 
-        internal static Terrain Under(Vector3 p, Terrain[] terrains) => terrains.FirstOrDefault(t =>
-            p.x >= t.transform.position.x && p.x < t.transform.position.x + 1000 && p.z >= t.transform.position.z && p.z < t.transform.position.z + 1000);
+        // The tile whose ground a sphere of this radius at p reaches, or null.
+        internal static Terrain GroundAt(Vector3 p, float radius, Terrain[] terrains) => terrains.FirstOrDefault(t =>
+            p.x >= t.transform.position.x && p.x < t.transform.position.x + 1000 && p.z >= t.transform.position.z && p.z < t.transform.position.z + 1000
+            && p.y - radius <= t.transform.position.y);
 
     }
 
@@ -69,10 +71,7 @@ namespace UnityEngine
             Vector3 d = direction.normalized;
             Terrain[] terrains = Terrain.activeTerrains;
             for (float s = 0; s <= maxDistance; s += 1)
-            {
-                Terrain ground = Terrain.Under(origin + d * s, terrains);
-                if (ground != null && (origin + d * s).y <= ground.transform.position.y) return true;
-            }
+                if (Terrain.GroundAt(origin + d * s, 0, terrains) != null) return true;
             return Spheres().Any(c =>
             {
                 float along = Mathf.Clamp(Vector3.Dot(c.transform.position - origin, d), 0, maxDistance);
@@ -106,20 +105,21 @@ namespace UnityEngine
 
             SphereCollider[] spheres = Spheres();
             Rigidbody[] bodies = spheres.Select(s => s.GetComponentInParent<Rigidbody>()).ToArray();
+            Vector3[] centres = spheres.Select(s => s.transform.position).ToArray();
             Terrain[] terrains = Terrain.activeTerrains;
             HashSet<(SphereCollider, Component)> now = new HashSet<(SphereCollider, Component)>();
             for (int i = 0; i < spheres.Length; i++)
             {
                 SphereCollider a = spheres[i];
                 Rigidbody ra = bodies[i];
-                Terrain ground = Terrain.Under(a.transform.position, terrains);
-                if (ground != null && a.transform.position.y - a.radius <= ground.transform.position.y) Touch(now, a, ground);
+                Terrain ground = Terrain.GroundAt(centres[i], a.radius, terrains);
+                if (ground != null) Touch(now, a, ground);
                 for (int j = i + 1; j < spheres.Length; j++)
                 {
                     SphereCollider b = spheres[j];
                     Rigidbody rbB = bodies[j];
                     if (ra == rbB || !((ra != null && !ra.isKinematic) || (rbB != null && !rbB.isKinematic))) continue;
-                    if ((a.transform.position - b.transform.position).magnitude < a.radius + b.radius) Touch(now, a, b);
+                    if ((centres[i] - centres[j]).magnitude < a.radius + b.radius) Touch(now, a, b);
                 }
             }
             touching = now;
