@@ -154,7 +154,8 @@ namespace UnityEngine.Networking
             NetworkServer.Register(player, true).isLocalPlayer = true;
         }
 
-        public virtual void OnClientDisconnect(NetworkConnection conn) { }
+        // Stops this process's client, as UNet's default does.
+        public virtual void OnClientDisconnect(NetworkConnection conn) => StopClient();
 
         static bool Closed(TcpClient tcp) => tcp.Client.Poll(0, SelectMode.SelectRead) && tcp.Client.Available == 0;
 

@@ -45,6 +45,11 @@ public class JobTests : GameTest
         Assert.True(room.serverStopButton.activeSelf);
         Assert.Single(All<NetworkTargetController>());
         Assert.Null(Local);
+        Join();
+        Remote.CmdSpawnBullets(Remote.gameObject, 0, Vector3.zero, Time.time, Remote.netId); // a client's shot, as its server runs it
+        Run("wait 0.1");
+        Assert.Equal(4, All<BulletController>().Length);
+        Assert.All(All<BulletController>(), b => Assert.True(b.GetComponent<Rigidbody>().velocity.magnitude > 100));
         Run("X");
         Assert.False(room.serverStopButton.activeSelf);
         Assert.False(NetworkServer.active);
@@ -69,6 +74,9 @@ public class JobTests : GameTest
         server.Stop();
         Until(() => room.mainScreen.gameObject.activeSelf);
         Assert.False(room.serverStopButton.activeSelf);
+        Assert.Null(Local);
+        Run("H", "wait 0.1");
+        Assert.True(NetworkServer.active);
     }
 
     [Fact]
@@ -91,6 +99,8 @@ public class JobTests : GameTest
         Assert.False(room.serverStopButton.activeSelf);
         Assert.False(NetworkServer.active);
         Assert.Null(Local);
+        Run("click Client", "X");
+        Assert.False(room.serverStopButton.activeSelf);
     }
 
     [Fact]
@@ -133,10 +143,13 @@ public class JobTests : GameTest
         Assert.Equal(4, targets.Length);
         Assert.All(targets, t => Assert.InRange(t.transform.position.y, 999, 1001));
         Assert.All(targets, t => Assert.True(t.rb.velocity.magnitude > 0.5f));
+        targets[1].transform.position = targets[2].transform.position; // they collide, and so stay
         Run("wait 89.8");
         Assert.True(targets[0]);
         Run("wait 0.3");
         Assert.False(targets[0]);
+        Run("wait 10");
+        Assert.True(targets[1]);
     }
 
     [Fact]

@@ -24,7 +24,7 @@ public class BulletController : NetworkBehaviour
     {
         rigidbody = gameObject.GetComponent<Rigidbody>();
         GameObject localplayer = GameObject.FindGameObjectWithTag("LocalPlayer");
-        if (localplayer.GetComponent<PlaneController>().netId == senderID)
+        if (localplayer != null && localplayer.GetComponent<PlaneController>().netId == senderID)
         {
             this.transform.parent = localplayer.transform;
             isLocalObject = true;

@@ -50,7 +50,7 @@ public class NetworkRoomController : NetworkManager
                 ServerOnlyPressed();
             }
         }
-        if (Input.GetKeyDown(KeyCode.X) && !playing)
+        if (Input.GetKeyDown(KeyCode.X))
         {
             if (serverOnly)
             {
@@ -73,6 +73,7 @@ public class NetworkRoomController : NetworkManager
     {
         PlayerPrefs.Save();
         playing = true;
+        host = true;
         networkPort = int.Parse(portInput.text);
         username = usernameInput.text;
         Debug.Log("starting host");
@@ -83,6 +84,7 @@ public class NetworkRoomController : NetworkManager
     {
         PlayerPrefs.Save();
         playing = true;
+        client = true;
         networkPort = int.Parse(portInput.text);
         networkAddress = ipInput.text;
         thisClient = StartClient();
@@ -155,8 +157,10 @@ public class NetworkRoomController : NetworkManager
 
     public override void OnClientDisconnect(NetworkConnection connection)
     {
+        base.OnClientDisconnect(connection);
         mainScreen.gameObject.SetActive(true);
         serverStopButton.SetActive(false);
+        playing = false;
     }
 
     public override void OnClientConnect(NetworkConnection conn)

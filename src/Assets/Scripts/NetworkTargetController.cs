@@ -11,13 +11,14 @@ public class NetworkTargetController : NetworkBehaviour
     [SyncVar]
     public Vector3 velocities;
     public GameNetworkController gameNetworkController;
+    Coroutine timeDestroyRoutine;
 
     // Start is called before the first frame update
     void Start()
     {
         rotForce = new Vector3(0, Random.Range(-.01f, .01f), 0);
         rb = GetComponent<Rigidbody>();
-        StartCoroutine(TimeDestroy());
+        timeDestroyRoutine = StartCoroutine(TimeDestroy());
     }
 
     void FixedUpdate()
@@ -34,7 +35,7 @@ public class NetworkTargetController : NetworkBehaviour
 
     void OnCollisionEnter(Collision other)
     {
-        StopCoroutine(TimeDestroy());
+        StopCoroutine(timeDestroyRoutine);
     }
     IEnumerator TimeDestroy()
     {
