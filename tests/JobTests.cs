@@ -107,6 +107,7 @@ public class JobTests : GameTest
     public void Flying_sets_the_throttle_and_turns_the_plane_its_own_way()
     {
         PlaneController plane = Host();
+        plane.transform.position = new Vector3(500, 900, 500); // clear of the ground wherever it spawned
         for (int i = 0; i < 6; i++) Run("UpArrow");
         Assert.Equal("100", plane.throttleText.text);
         for (int i = 0; i < 11; i++) Run("DownArrow");
