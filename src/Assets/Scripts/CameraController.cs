@@ -61,8 +61,7 @@ public class CameraController : MonoBehaviour
         {
             if (isCrashed)  //creates lerp towards plane once the plane has crashed
             {
-                Vector3 vectorWithDifference = new Vector3();
-                vectorWithDifference = plane.transform.position - planeDifference;
+                Vector3 vectorWithDifference = plane.transform.position - planeDifference;
                 if (vectorWithDifference.y < minHeight)
                 {
                     vectorWithDifference.y = minHeight;

@@ -480,7 +480,7 @@ public class PlaneController : NetworkBehaviour
 
         Vector3 newRot = new Vector3(0,0,0);
         //Gets the y rotation depending on what side of the x plane the position is, for terrain collisons
-        float yRot = Mathf.Atan((-1*newPos.z)/newPos.x)*57.29578f;
+        float yRot = Mathf.Atan((-1*newPos.z)/newPos.x)*Mathf.Rad2Deg;
         if (newPos.x > 0){
             yRot += 180;
         }
@@ -610,9 +610,7 @@ public class PlaneController : NetworkBehaviour
         //Checks each plane in the target list and creates a new marker or if that marker already exists
         //it updates it's position within the target list
         foreach (GameObject target in targets){
-            Vector3 trgVelocities;
-
-            trgVelocities = new Vector3();
+            Vector3 trgVelocities = new Vector3();
             PlaneController pC = null;
             try{
                 pC = target.GetComponent<PlaneController>();
@@ -744,7 +742,7 @@ public class PlaneController : NetworkBehaviour
         } else if (speed <= 37){
             multiplier = 1/(1+Mathf.Exp(-speed/4+3));
         } else if (speed > 37){
-            multiplier = multiplier = 1/(1+Mathf.Exp(speed/2-60));
+            multiplier = 1/(1+Mathf.Exp(speed/2-60));
         }
         return multiplier;
     }

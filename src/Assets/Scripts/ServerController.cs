@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 
-public partial class ServerController : NetworkBehaviour
+public class ServerController : NetworkBehaviour
 {
 	public NetworkInstanceId thisNetID;
     public PlaneController planeController;
@@ -193,8 +193,7 @@ public partial class ServerController : NetworkBehaviour
             writer.Write(item.rA);
             writer.Write(item.rC);
 
-            int score = item.score;
-            writer.WritePackedUInt32((uint)score);
+            writer.WritePackedUInt32((uint)item.score);
         }
 
         public override PlayerStatList DeserializeItem(NetworkReader reader)
