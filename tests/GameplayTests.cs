@@ -8,8 +8,8 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using Xunit;
 
-// One short test a job of ../shared/JOBS.md.
-public class JobTests : GameTest
+// What a player does in the game, one test each.
+public class GameplayTests : GameTest
 {
     [Fact]
     public void Username_is_kept_and_typing_it_starts_nothing()
